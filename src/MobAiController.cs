@@ -25,6 +25,10 @@ public partial class MobAiController : MonoBehaviour
 
     private GameObject _targetPlayer;
 
+    private Vector3 _aiTargetPosition;
+    private Vector3 _fallDirection;
+    private Vector3 _targetDirection;
+
     private NavMeshPath _meshPath;
 
     public float _fallVelocity;
@@ -212,9 +216,8 @@ public partial class MobAiController : MonoBehaviour
             {
                 _aiTargetPosition = _navMeshHit.position;
                 _fallDirection = _aiTargetPosition - _mobGameObject.transform.position;
-                // The result is discarded, so _fallDirection keeps the full distance and fall
-                // speed scales with how far away the target is.
-                Vector3.Normalize(_fallDirection);
+                // Normalized so the fall speed is _fallVelocity whatever the distance to the target.
+                _fallDirection = Vector3.Normalize(_fallDirection);
                 _fallDirection *= _fallVelocity;
 
                 _aiCalculationDone = true;

@@ -32,6 +32,7 @@ public partial class MobController : NetworkBehaviour
     private MobAiController mobAiController;
     private short currentMobState;
     private bool mobIsMoving;
+    private Vector3 targetPosition;
 
     //Aparência com a mira
     private MeshRenderer mobMeshrender;

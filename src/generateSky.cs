@@ -6,6 +6,7 @@ using System.Linq;
 public partial class generateSky : MonoBehaviour
 {
     private MeshFilter filter;
+    private List<Vector3> vertex;
 
     /// <summary>
     /// Grid of target heights indexed [row, column]; lastMap holds the previous grid so the mesh
