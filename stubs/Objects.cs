@@ -239,7 +239,7 @@ namespace UnityEngine
         static void Run(List<Behaviour> behaviours, string message)
         {
             foreach (Behaviour b in behaviours)
-                if (b.enabled && b.gameObject.activeInHierarchy)
+                if (b.enabled && b.started && b.gameObject.activeInHierarchy)
                     Send(b, message);
         }
 
