@@ -207,10 +207,12 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> Live() => scene.Where(g => g.activeInHierarchy);
 
+        internal static IEnumerable<T> LiveComponents<T>() => Live().SelectMany(g => g.components).OfType<T>();
+
         // One frame: Awake, Start, triggers, Update, coroutines, LateUpdate, then what was destroyed goes.
         public static void Frame()
         {
-            List<Behaviour> behaviours = Live().SelectMany(g => g.components).OfType<Behaviour>().ToList();
+            List<Behaviour> behaviours = LiveComponents<Behaviour>().ToList();
             foreach (Behaviour b in behaviours.Where(b => !b.awoken))
             {
                 b.awoken = true;

@@ -30,7 +30,7 @@ namespace UnityEngine
             return hitInfo.collider != null;
         }
 
-        static IEnumerable<Collider> Colliders() => Host.Live().SelectMany(g => g.components).OfType<Collider>().Where(c => c.enabled);
+        static IEnumerable<Collider> Colliders() => Host.LiveComponents<Collider>().Where(c => c.enabled);
 
         // A trigger that overlaps a CharacterController sends OnTriggerStay to both objects.
         internal static void Triggers()
