@@ -71,8 +71,9 @@ public partial class MobAiController : MonoBehaviour
         _mobIsSetToAttack = false;
     }
 
-    // Update is called once per frame
-    public void Update()
+    // Called once per frame by MobController on the server; not named Update, so Unity does not
+    // run it a second time.
+    public void AIUpdate()
     {
         // Cleared each frame so a hit from the previous frame is never read as current.
         _raycastHit = new RaycastHit();
@@ -167,7 +168,7 @@ public partial class MobAiController : MonoBehaviour
                         {
                             if (_mostUsedArea.transform.childCount > 0)
                             {
-                                _aiTargetPosition = _mostUsedArea.GetComponent<AreaUsage>().GetSubArea.GetComponent<BoxCollider>().ClosestPoint(_playersInGame[0].transform.position);
+                                _aiTargetPosition = _mostUsedArea.GetComponent<AreaUsage>().GetSubArea.GetComponent<BoxCollider>().ClosestPoint(_targetPlayer.transform.position);
                             }
                             else
                             {

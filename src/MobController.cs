@@ -87,6 +87,10 @@ public partial class MobController : NetworkBehaviour
         }
         else
         {
+            // Full HP until the server's RpcUpdateMobHp arrives, so LateUpdate does not destroy a
+            // living mob.
+            currentHP = maxHP;
+
             //Destruir Componente de AI do Mob
             Destroy(AIController);
         }
@@ -97,7 +101,7 @@ public partial class MobController : NetworkBehaviour
         if(isServer)
         {
             //Update mob controller
-            mobAiController.Update();
+            mobAiController.AIUpdate();
 
             //Updata mob state
             currentMobState = mobAiController.GetMobAIState;
@@ -217,6 +221,8 @@ public partial class MobController : NetworkBehaviour
     //Tomar dano e matar
     public void TakeDamage (float dmgAmount, int playerID)
     {
+        // A mob already at zero HP is dead and takes no more hits, so its kill is credited once.
+        if(currentHP <= 0f) return;
         Debug.Log("damage taked: "+dmgAmount);
         // No lower clamp: HP may go negative, and any value at or below zero counts as dead in
         // LateUpdate.

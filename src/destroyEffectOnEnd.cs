@@ -9,10 +9,10 @@ public class destroyEffectOnEnd: MonoBehaviour
     }  
     
     void Update () {  
-        // The object is removed only when every child system has zero particles; any live particle
-        // stops the check.
+        // The object is removed only when no child system is alive; one still playing or holding
+        // particles stops the check.
         for (int i = 0; i < systems.Length; i++) {
-            if (systems[i].particleCount > 0) break;
+            if (systems[i].IsAlive()) break;
             if (i == systems.Length - 1) {
                 Destroy(this.gameObject);
             }

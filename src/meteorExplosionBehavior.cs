@@ -15,7 +15,7 @@ public class meteorExplosionBehavior : NetworkBehaviour
     void LateUpdate () {  
         // Same cleanup rule as destroyEffectOnEnd, run after other updates this frame.
         for (int i = 0; i < particleSystems.Length; i++) {
-            if (particleSystems[i].particleCount > 0) break;
+            if (particleSystems[i].IsAlive()) break;
             if (i == particleSystems.Length - 1) {
                 Destroy(this.gameObject);
             }

@@ -118,7 +118,7 @@ public class playerMove : MonoBehaviour
             charController.Move(Vector3.up * _jumpForce * jumpMultiplier * Time.deltaTime);
             timeInAIr += Time.deltaTime;
             yield return null;
-        }while(!charController.isGrounded && charController.collisionFlags != CollisionFlags.Above);
+        }while(!charController.isGrounded && (charController.collisionFlags & CollisionFlags.Above) == 0);
 
         charController.slopeLimit = 45.0f;
         isJumping = false;

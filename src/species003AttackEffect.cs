@@ -14,10 +14,10 @@ public class species003AttackEffect : NetworkBehaviour
 
     void LateUpdate()
     {
-        // The effect object lives until every child particle system is empty.
+        // The effect object lives until no child particle system is playing or holding particles.
         for (int i = 0; i < particleSystems.Length; i++)
         {
-            if (particleSystems[i].particleCount > 0) break;
+            if (particleSystems[i].IsAlive()) break;
             if (i == particleSystems.Length - 1)
             {
                 Destroy(this.gameObject);

@@ -92,8 +92,9 @@ namespace UnityEngine
         }
     }
 
-    // Plays when it goes live and emits `rate` particles a second, the first at once; one that does
-    // not loop stops after `duration`, and each particle lives `lifetime` seconds.
+    // Plays when it goes live and emits `rate` particles a second, the first after 1/rate seconds;
+    // one that does not loop stops after `duration`, and each particle lives `lifetime` seconds.
+    // IsAlive is true while it plays or still holds particles.
     public class ParticleSystem : Behaviour
     {
         public bool loop = true;
@@ -128,11 +129,11 @@ namespace UnityEngine
             get
             {
                 float from = System.Math.Max(0f, age - lifetime), to = System.Math.Min(age, stoppedAt);
-                return age < 0f || to < from ? 0 : 1 + (int)((to - from) * rate);
+                return age < 0f || to < from ? 0 : (int)(to * rate) - (int)(from * rate);
             }
         }
 
-        public bool IsAlive() => particleCount > 0;
+        public bool IsAlive() => isPlaying || particleCount > 0;
     }
 }
 

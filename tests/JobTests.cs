@@ -147,6 +147,9 @@ public class JobTests
         Assert.True(Gone(giant));
         Assert.Equal(1, arena.local.kills);
         Assert.Equal(0, arena.remote.kills);
+        InFront(arena.species);
+        for (int i = 0; i < 4; i++) arena.local.playerShoot();
+        Assert.Equal(2, arena.local.kills);
     }
 
     [Fact]
@@ -159,6 +162,10 @@ public class JobTests
         Assert.InRange(Vector3.Distance(target, new Vector3(4f, 0f, 0f)), 1f, 2f);
         Assert.True(Vector3.Distance(arena.giant.targetPositionIdicator.transform.position, target) < 1e-3f);
         Assert.False(arena.giant.GetComponent<MeshRenderer>().enabled);
+        RunUntil(() => arena.giant.transform.position.y < 30f);
+        Vector3 from = arena.giant.transform.position;
+        arena.Run(1);
+        Assert.Equal(brain._fallVelocity * Time.deltaTime, Vector3.Distance(from, arena.giant.transform.position), 3);
         RunUntil(() => brain.GetMobAIState == 1);
         Assert.True(Vector3.Distance(arena.giant.transform.position, target) <= 1f);
         Assert.Equal(1, Live<meteorExplosionBehavior>());
@@ -212,7 +219,7 @@ public class JobTests
     public void A_species003_in_range_explodes_and_is_gone()
     {
         RunUntil(() => Gone(arena.species));
-        Assert.True(Live<species003AttackEffect>() > 0);
+        Assert.Equal(1, Live<species003AttackEffect>());
         Assert.True(arena.local.getCurrentHP < 100f);
         RunUntil(() => Live<species003AttackEffect>() == 0);
     }
@@ -222,6 +229,7 @@ public class JobTests
     {
         RunUntil(() => Live<meteorExplosionBehavior>() == 1);
         arena.Run(20);
+        Assert.Equal(1, Live<meteorExplosionBehavior>());
         Assert.Equal(100f - 15f, arena.local.getCurrentHP);
         Assert.Equal(100f, arena.remote.getCurrentHP);
         RunUntil(() => Live<meteorExplosionBehavior>() == 0);
@@ -276,6 +284,7 @@ public class JobTests
     {
         Arena.Build(server: false).Run(1);
         Assert.Equal(0, Live<MobAiController>());
+        Assert.Equal(2, Live<MobController>());
         Assert.Equal(0, Live<AreaUsage>());
         Assert.Equal(0, Live<OnServerAIController>());
     }
