@@ -124,7 +124,7 @@ namespace UnityEngine
             if (isPlaying) stoppedAt = age;
         }
 
-        public int particleCount
+        int particleCount
         {
             get
             {
