@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 
-public partial class MobAiController : MonoBehaviour
+public class MobAiController : MonoBehaviour
 {
 
     private short _mobStateIndex;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Networking;
 
-public partial class MobController : NetworkBehaviour
+public class MobController : NetworkBehaviour
 {
     public enum mobType {giant02, species001, species003, species005}
 

@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Linq;
 
 [RequireComponent(typeof(MeshFilter))]
-public partial class generateSky : MonoBehaviour
+public class generateSky : MonoBehaviour
 {
     private MeshFilter filter;
     private List<Vector3> vertex;
