@@ -76,11 +76,11 @@ public class playerMove : MonoBehaviour
         float _zAxisIput = Input.GetAxis(verticalInputName) * moveSpeed * speedMultiplier;
         float _xAxisIput = Input.GetAxis(horizontalInputName) * moveSpeed * speedMultiplier;
 
-        Vector3 a = transform.forward * _zAxisIput;
-        Vector3 b = transform.right * _xAxisIput;
+        Vector3 forwardMovement = transform.forward * _zAxisIput;
+        Vector3 rightMovement = transform.right * _xAxisIput;
         
         //Aplicar a movimentação no player
-        charController.SimpleMove(a+b);
+        charController.SimpleMove(forwardMovement+rightMovement);
 
         //Input do pulo
         JumpInput();
