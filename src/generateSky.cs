@@ -75,7 +75,7 @@ public class generateSky : MonoBehaviour
         vertex.Clear();
         // Reads the current vertices so x and z stay as the mesh defines them; only the height is
         // rewritten.
-        vertex = filter.mesh.vertices.OfType<Vector3>().ToList();
+        vertex = filter.mesh.vertices.ToList();
         int index = 0;
         for (int i = 0; i < gridSize; i++)
         {
@@ -161,7 +161,7 @@ public class generateSky : MonoBehaviour
     {
 
         vertex = new List<Vector3>();
-        vertex = filter.mesh.vertices.OfType<Vector3>().ToList();
+        vertex = filter.mesh.vertices.ToList();
         int index = 0;
         for (int i = 0; i < gridSize; i++)
         {
